@@ -46,6 +46,20 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 	private List<string> _productsIds =  new  List<string>();
 	private List<OSXProductTemplate>  _products  =  new  List<OSXProductTemplate>();
 	
+	// Handed to the native side once, and kept here so that they are never collected.
+	private static osxNativeCallback[] nativeCallbacks = {onStoreKitStart, onStoreKitInitFailed, onStoreDataReceived, onVerificationResult, onProductStateDeferred, onProductBought, onTransactionFailed, onRestoreTransaction};
+	
+	[DllImport ("OSXStoreKit")]
+	private static extern void _OSXSetCallback(int index, osxNativeCallback callback);
+	[DllImport ("OSXStoreKit")]
+	private static extern void _OSXLoadStore(string productIds);
+	[DllImport ("OSXStoreKit")]
+	private static extern void _OSXBuyProduct(string productId);
+	[DllImport ("OSXStoreKit")]
+	private static extern void _OSXRestorePurchases();
+	[DllImport ("OSXStoreKit")]
+	private static extern void _OSXVerifyLastPurchase(string url);
+	
 	//--------------------------------------
 	// INITIALIZE
 	//--------------------------------------
@@ -58,6 +72,9 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 				var  go  =  new GameObject("OSXInAppPurchaseManager");
 				DontDestroyOnLoad(go);
 				_instance = go.AddComponent<OSXInAppPurchaseManager>();
+				for(var i  =  0; i < nativeCallbacks.Length; i++) {
+					_OSXSetCallback(i, nativeCallbacks[i]);
+				}
 			}
 			
 			return _instance;
@@ -84,6 +101,8 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 			}
 			full_id_string += _productsIds[i];
 		}
+		
+		_OSXLoadStore(full_id_string);
 	}
 	
 	
@@ -102,6 +121,8 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 			Debug.LogWarning("In App Purchases Disabled");
 			return;
 		}
+		
+		_OSXBuyProduct(productId);
 	}
 	
 	
@@ -134,11 +155,14 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 			}
 			return;
 		}
+		
+		_OSXRestorePurchases();
 	}
 	
 	
 	
 	public void verifyLastPurchase(string url) {
+		_OSXVerifyLastPurchase(url);
 	}
 	
 	//--------------------------------------

@@ -1,0 +1,7 @@
+public enum OSXInAppPurchaseState
+{
+	Purchased,
+	Restored,
+	Deferred,
+	Failed
+}

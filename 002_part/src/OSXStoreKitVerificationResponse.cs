@@ -1,0 +1,7 @@
+public class OSXStoreKitVerificationResponse
+{
+	public int status;
+	public string originalJSON;
+	public string receipt;
+	public string productIdentifier;
+}

@@ -1,0 +1,5 @@
+public class OSX_Error
+{
+	public int code;
+	public string description;
+}
