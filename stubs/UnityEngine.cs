@@ -232,7 +232,7 @@ namespace UnityEngine
 	// before its first Update, Update each frame, then coroutines, on simulated time.
 	public static class Engine
 	{
-		public static float time;
+		static float time;
 		internal static List<GameObject> objects = new List<GameObject> ();
 		static List<Routine> routines = new List<Routine> ();
 
