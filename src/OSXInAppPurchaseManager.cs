@@ -39,7 +39,7 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 	private bool  _IsWaitingLoadResult =  false;
 	
 	private static OSXInAppPurchaseManager _instance;
-	private static string lastPurchasedProdcut;
+	private static string lastPurchasedProduct;
 	private bool _IsInAppPurchasesEnabled = true;
 	
 	
@@ -238,13 +238,13 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 		instance.IsStoreLoaded  = false;
 		instance.IsWaitingLoadResult  =  false;
 		
-		OSX_Result responce  =  new OSX_Result(false);
-		responce.error  =  error;
+		OSX_Result response  =  new OSX_Result(false);
+		response.error  =  error;
 		
-		instance.OnStoreKitInitComplete(responce);
+		instance.OnStoreKitInitComplete(response);
 		//Action
 		if (instance.onStoreKitInitComplete != null) {
-			instance.onStoreKitInitComplete(responce);
+			instance.onStoreKitInitComplete(response);
 		}
 	}
 	
@@ -256,30 +256,30 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 		if(message.Equals(string.Empty)) {
 			
 			Debug.Log("InAppPurchaseManager, no products avaiable: " + instance.products.Count);
-			OSX_Result responce  =  new OSX_Result(true);
+			OSX_Result noProductsResponse  =  new OSX_Result(true);
 			
-			instance.OnStoreKitInitComplete(responce);
+			instance.OnStoreKitInitComplete(noProductsResponse);
 			//Action
 			if (instance.onStoreKitInitComplete != null) {
-				instance.onStoreKitInitComplete(responce);
+				instance.onStoreKitInitComplete(noProductsResponse);
 			}
 			return;
 		}
 		
-		var storeIDs  =  message.Split("|"[0]);
+		var productFields  =  message.Split("|"[0]);
 		// Each product takes seven consecutive fields: id, title, description, localized price,
 		// price, currency code, currency symbol. So "a|b|c|d|e|f|g" gives one product, and the
 		// field count must be a multiple of seven or the last record reads past the array.
-		for(var i  =  0; i < storeIDs.Length; i = i + 7) {
+		for(var i  =  0; i < productFields.Length; i = i + 7) {
 			
 			var tpl  =  new OSXProductTemplate();
-			tpl.id = storeIDs[i];
-			tpl.title = storeIDs[i + 1];
-			tpl.description = storeIDs[i + 2];
-			tpl.localizedPrice = storeIDs[i + 3];
-			tpl.price = storeIDs[i + 4];
-			tpl.currencyCode = storeIDs[i + 5];
-			tpl.currencySymbol = storeIDs[i + 6];
+			tpl.id = productFields[i];
+			tpl.title = productFields[i + 1];
+			tpl.description = productFields[i + 2];
+			tpl.localizedPrice = productFields[i + 3];
+			tpl.price = productFields[i + 4];
+			tpl.currencyCode = productFields[i + 5];
+			tpl.currencySymbol = productFields[i + 6];
 			instance.products.Add(tpl);
 		}
 		
@@ -288,11 +288,11 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 		instance.IsStoreLoaded = true;
 		instance.IsWaitingLoadResult  =  false;
 		
-		OSX_Result responce1 =  new OSX_Result(true);
-		instance.OnStoreKitInitComplete(responce1);
+		OSX_Result response =  new OSX_Result(true);
+		instance.OnStoreKitInitComplete(response);
 		//Action
 		if (instance.onStoreKitInitComplete != null) {
-			instance.onStoreKitInitComplete(responce1);
+			instance.onStoreKitInitComplete(response);
 		}
 	}
 	
@@ -313,7 +313,7 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 		response.status  =  status;
 		response.originalJSON  =  originalJSON;
 		response.receipt  =  receipt;
-		response.productIdentifier  =  lastPurchasedProdcut;
+		response.productIdentifier  =  lastPurchasedProduct;
 		
 		
 		instance.OnVerificationComplete(response);
@@ -371,7 +371,7 @@ public class OSXInAppPurchaseManager : MonoBehaviour {
 		
 		// Kept static because a verification result carries no product id. onVerificationResult
 		// tags its response with the id of the most recent purchase or restore.
-		lastPurchasedProdcut  =  response.productIdentifier;
+		lastPurchasedProduct  =  response.productIdentifier;
 		
 		instance.OnTransactionComplete(response);
 		//Action
