@@ -68,10 +68,10 @@ public class MUI_setup_Scaler : MonoBehaviour
 
 		// Below 90 mm, nothing changes and MUI_data.scale keeps its previous value.
 		if (screenHeightInMM >= maxScreenHeightInMM) {
-			// At 150 mm, v is 90/150 = 0.6.
-			float v = maxScreenHeightInMM / screenHeightInMM;
-			MUI_data.scale = v;
-			transform.localScale = v * myScale;
+			// At 150 mm, scale is 90/150 = 0.6.
+			float scale = maxScreenHeightInMM / screenHeightInMM;
+			MUI_data.scale = scale;
+			transform.localScale = scale * myScale;
 		}
 	}
 }
